@@ -221,6 +221,9 @@ namespace PowerSpeech
 			if(ext.Equals(".txt")) rtbIn.LoadFile(in_file, RichTextBoxStreamType.PlainText);
 			else if(ext.Equals(".rtf")) rtbIn.LoadFile(in_file);
 			else { rtbIn.Clear(); }
+			// Mono's LoadFile leaves Modified false; .NET sets it, and SelectCtrl rebuilds its
+			// sentence and paragraph lists only while it is set.
+			rtbIn.Modified = true;
 			UpdateCurFname(in_file);
 			return "";
 		}
@@ -340,6 +343,7 @@ namespace PowerSpeech
 				ReadRTF(rtbMain, ofd.FileName, ext);
 				rtbMain.BringToFront();
 				rtbMain.ZoomFactor = zoom_save;
+				CheckMP3(base_fname);
 			}
 			else if(ext == ".wav" || ext == ".mp3" || ext == ".wma")
 			{

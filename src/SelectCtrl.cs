@@ -465,14 +465,12 @@ namespace PowerSpeech
 
         public void SelectReadNextParagraph()
         {
-            SelectNextParagraph();
-            ReadText();
+            if (SelectNextParagraph()) {ReadText();}
         }
 
         public void SelectReadPrevParagraph()
         {
-            SelectPrevParagraph() ;
-            ReadText();
+            if (SelectPrevParagraph()) {ReadText();}
         }
 
         int FindSentense(int caret_pos)

@@ -852,10 +852,39 @@ namespace PowerSpeech
 
 		public void StopSpeech()
 		{
-			voi.Pause();
+			// voi is null until the clipboard has been spoken once.
+			if (voi != null) voi.Pause();
 		}
 
 		SpeechLib.SpVoice voi = null;
+
+		/// <summary>
+		/// Returns a voice for text, tuned to the Chinese boxes when its first char is above 255
+		/// and to the English boxes otherwise, with the volume bar's volume. Voice stays null when
+		/// that language's box has no voice selected. Reading (true) keeps one voice per language
+		/// whose events drive the reading; the clipboard's speech (false) gets one of its own.
+		/// </summary>
+		SpeechLib.SpVoice NewVoice(bool reading, string text)
+		{
+			bool chinese = text[0] > 255;
+			SpeechLib.SpVoice voice = reading ? (chinese ? _chVoice : _enVoice) : null;
+			if (voice == null)
+			{
+				voice = new SpVoiceClass();
+				if (reading)
+				{
+					voice.Word += new _ISpeechVoiceEvents_WordEventHandler(voice_Word);
+					voice.EndStream += new _ISpeechVoiceEvents_EndStreamEventHandler(new_voice_EndStream);
+					if (chinese) _chVoice = voice;
+					else _enVoice = voice;
+				}
+			}
+			ComboBox cb = chinese ? cbChVoice : cbEnVoice;
+			voice.Voice = cb.SelectedItem == null ? null : (SpObjectToken)_slName2Token[cb.SelectedItem.ToString()];
+			voice.Rate = (int)(chinese ? nudChSpd.Value : nudEnSpd.Value);
+			voice.Volume = tbVolume.Value;
+			return voice;
+		}
 
 		string voice_rate = "voice_rate";
 		string voice_volume = "voice_volume";
@@ -949,8 +978,8 @@ namespace PowerSpeech
 			// when the current voice is _chVoice, and the English delay applies otherwise.
 			if (NeedDelay(_voice_text))
 			{
-				if (_curVoice == _chVoice && _chDelay > 0) System.Threading.Thread.Sleep(_chDelay * 1000);
-				else if (_enDelay > 0) System.Threading.Thread.Sleep(_enDelay * 1000);
+				if (_curVoice == _chVoice) System.Threading.Thread.Sleep(_chDelay * 1000);
+				else System.Threading.Thread.Sleep(_enDelay * 1000);
 			}
 
 			NextSegment();

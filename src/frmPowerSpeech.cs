@@ -108,6 +108,7 @@ namespace PowerSpeech
 		private System.Windows.Forms.MenuItem miTools;
 		private System.Windows.Forms.MenuItem miTradPhFont;
 		private System.Windows.Forms.MenuItem miLicense;
+		private System.Windows.Forms.MenuItem miMSSimpChinese;
 		private System.ComponentModel.IContainer components;
 
 		string newline = Environment.NewLine;
@@ -196,6 +197,7 @@ namespace PowerSpeech
 			this.miTools = new System.Windows.Forms.MenuItem();
 			this.miTradPhFont = new System.Windows.Forms.MenuItem();
 			this.miLicense = new System.Windows.Forms.MenuItem();
+			this.miMSSimpChinese = new System.Windows.Forms.MenuItem();
 			this.miHelp = new System.Windows.Forms.MenuItem();
 			this.miHTopic = new System.Windows.Forms.MenuItem();
 			this.miAbout = new System.Windows.Forms.MenuItem();
@@ -526,6 +528,7 @@ namespace PowerSpeech
 			this.miTools.Index = 4;
 			this.miTools.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
 																					this.miTradPhFont,
+																					this.miMSSimpChinese,
 																					this.miLicense});
 			this.miTools.Text = "Tools";
 			// 
@@ -535,9 +538,15 @@ namespace PowerSpeech
 			this.miTradPhFont.Text = "Install Traditional Chinese phonetic fonts";
 			this.miTradPhFont.Click += new System.EventHandler(this.miTradPhFont_Click);
 			// 
+			// miMSSimpChinese
+			// 
+			this.miMSSimpChinese.Index = 1;
+			this.miMSSimpChinese.Text = "Install MS Simplified Chinese TTS";
+			this.miMSSimpChinese.Click += new System.EventHandler(this.miMSSimpChinese_Click);
+			// 
 			// miLicense
 			// 
-			this.miLicense.Index = 1;
+			this.miLicense.Index = 2;
 			this.miLicense.Text = "Enter License ID";
 			this.miLicense.Click += new System.EventHandler(this.miLicense_Click);
 			// 
@@ -1020,7 +1029,11 @@ namespace PowerSpeech
                 if (dlgLicense.ShowDialog() != DialogResult.OK)
                     System.Environment.Exit(0);
             }
+			InitPanels();
+		}
 
+		private void InitPanels()
+		{
 			// Fill docking takes over from the designer's anchored position, so the editor fills
 			// panel7.
 			rtbMain.Dock = DockStyle.Fill;
@@ -1305,13 +1318,14 @@ namespace PowerSpeech
 				return;
 			if (easy.KeyCode == Keys.F12)
 			{
-				// F12 reads the clipboard aloud even when another application has focus. GetData
-				// returns null when the clipboard holds no Unicode text, and that null is passed
-				// straight to Speech.
+				// F12 reads the clipboard aloud even when another application has focus. With no
+				// Unicode text on the clipboard there is nothing to read.
 				System.Windows.Forms.IDataObject iData = Clipboard.GetDataObject();
+				if (iData == null) return;
 	
 				// Get the data in unicode and read it aloud
 				string szClipboardData =(string)iData.GetData(DataFormats.UnicodeText);
+				if (szClipboardData == null || szClipboardData.Length == 0) return;
 
 				tts_ctrl.Speech(szClipboardData);
 			}
@@ -1423,11 +1437,11 @@ namespace PowerSpeech
 				int k = exe_path.IndexOf("\\Norralio");
 				if (k > 0)
 				{
-					// k+9 keeps the marker plus one more character. For example,
+					// k+10 keeps the marker and the backslash after it. For example,
 					// "C:\P\Norralio\PS\LangPack\setup.exe" has k = 4, so the prefix is
 					// "C:\P\Norralio\" and the sibling path becomes
 					// "C:\P\Norralio\MS-TTS\LangPack\setup.exe".
-					string exe_path2 = exe_path.Substring(0,k+9) + "MS-TTS\\LangPack\\setup.exe";
+					string exe_path2 = exe_path.Substring(0,k+10) + "MS-TTS\\LangPack\\setup.exe";
 					if (File.Exists(exe_path2))
 					{
 						exe_path = exe_path2;
