@@ -788,7 +788,7 @@ namespace PowerSpeech
 			else
 			{
 				Stop();
-				if (select_len > 0) rtbMain.Select(ix_start, select_len);
+				if (select_len > 0) rtbMain.Select(adj_ix, select_len);
 				_bIdle = true;
 			}
 		}
