@@ -80,19 +80,25 @@ namespace PowerSpeech.Tests
 		}
 
 		/// <summary>
-		/// Runs until the reading started by start ends, and gives each word highlighted.
+		/// Notes the text highlighted now while reading, if it changed, and gives all noted.
+		/// </summary>
+		List<string> Heard(List<string> words)
+		{
+			string sel = ps.rtb.SelectedText;
+			if (Reading() && sel.Length > 0 && sel != words[words.Count - 1]) words.Add(sel);
+			return words;
+		}
+
+		/// <summary>
+		/// Runs until the reading started by start ends, and gives each text highlighted.
 		/// </summary>
 		List<string> ReadAloud(Action start)
 		{
 			List<string> words = new List<string>();
-			string last = ps.rtb.SelectedText;
+			words.Add(ps.rtb.SelectedText);
 			start();
-			ProgramDriver.PumpUntil(delegate
-			{
-				string sel = ps.rtb.SelectedText;
-				if (Reading() && sel.Length > 0 && sel != last) words.Add(last = sel);
-				return !Reading();
-			}, 15000);
+			ProgramDriver.PumpUntil(delegate { Heard(words); return !Reading(); }, 15000);
+			words.RemoveAt(0);
 			Assert.IsFalse(Reading(), "reading ended");
 			Assert.AreEqual(2, ((ToolBarButton)Tts("tbbStartSpeak")).ImageIndex, "start button shows start");
 			return words;
@@ -279,16 +285,18 @@ namespace PowerSpeech.Tests
 			Speeds(0, 0);
 			Type("one two three four. five six seven eight. nine ten eleven twelve.");
 			ps.rtb.Select(0, 0);
+			List<string> words = new List<string>(new string[] { "" });
 			ps.Button(ps.tts, "tbTTS", "tbbStartSpeak");
-			Assert.IsTrue(ProgramDriver.PumpUntil(delegate { return ps.rtb.SelectedText == "one"; }, 2000));
+			Assert.IsTrue(ProgramDriver.PumpUntil(delegate { return Heard(words).Contains("one"); }, 2000));
 			ps.Button(ps.tts, "tbTTS", "tbbStartSpeak");
 			ProgramDriver.Pump(700);
-			Assert.AreEqual("one", ps.rtb.SelectedText, "paused");
+			CollectionAssert.AreEqual(new string[] { "", "one" }, Heard(words), "paused");
 			ps.Button(ps.tts, "tbTTS", "tbbStartSpeak");
-			Assert.IsTrue(ProgramDriver.PumpUntil(delegate { return ps.rtb.SelectedText == "six"; }, 3000), "resumed");
+			Assert.IsTrue(ProgramDriver.PumpUntil(delegate { return Heard(words).Contains("six"); }, 3000), "resumed");
 			ps.Button(ps.tts, "tbTTS", "tbbStopSpeak");
-			Assert.IsTrue(ProgramDriver.PumpUntil(delegate { return !Reading(); }, 3000), "stopped");
-			Assert.AreEqual(-1, ps.rtb.Text.IndexOf(ps.rtb.SelectedText == "" ? "#" : ps.rtb.SelectedText, 45), "nothing read after stop");
+			Assert.IsTrue(ProgramDriver.PumpUntil(delegate { Heard(words); return !Reading(); }, 3000), "stopped");
+			Assert.Contains("eight.", words, "the segment being read is finished");
+			Assert.IsFalse(words.Contains("nine"), "nothing read after it");
 		}
 
 		[Test]
