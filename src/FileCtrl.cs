@@ -160,6 +160,9 @@ namespace PowerSpeech
 
 		public void NewRTF()
 		{
+			// Mono's RichTextBox keeps the old selection while its text is replaced and then fails
+			// when the scroll bar asks for it, so the selection is collapsed first.
+			rtbMain.SelectionLength = 0;
 			rtbMain.Clear();
 			UpdateCurFname(default_fname);
 		}
@@ -218,6 +221,7 @@ namespace PowerSpeech
 		{
 			// ext must be lowercase with its dot; any other value clears the box but still takes
 			// the file name.
+			rtbIn.SelectionLength = 0;
 			if(ext.Equals(".txt")) rtbIn.LoadFile(in_file, RichTextBoxStreamType.PlainText);
 			else if(ext.Equals(".rtf")) rtbIn.LoadFile(in_file);
 			else { rtbIn.Clear(); }
@@ -291,6 +295,7 @@ namespace PowerSpeech
 			// The converter writes the temp file, so it must finish before the file is loaded and
 			// deleted.
 			p.WaitForExit();
+			rtbOut.SelectionLength = 0;
 			rtbOut.LoadFile(tmp_file, RichTextBoxStreamType.PlainText);
 			File.Delete(tmp_file);
 			return tmp_file;

@@ -1485,6 +1485,7 @@ namespace PowerSpeech
 						+ "";
 			// This replaces the whole document text with the instructions. Any unsaved edits are
 			// overwritten without a prompt.
+			rtbMain.SelectionLength = 0;
 			rtbMain.Text = str;
 		}
 

@@ -137,7 +137,12 @@ namespace PowerSpeech.Tests
 		[Test]
 		public void New_EmptiesEditorAndNamesDocument()
 		{
-			ps.rtb.Text = "some text";
+			// Taller than the window, scrolled to its end, with its last lines selected.
+			ps.rtb.Text = new StringBuilder().Insert(0, "some text\n", 80).ToString();
+			ps.rtb.Select(ps.rtb.TextLength, 0);
+			ps.rtb.ScrollToCaret();
+			ps.rtb.Select(ps.rtb.TextLength - 20, 20);
+			ProgramDriver.Pump(50);
 			ps.Key(Keys.Control | Keys.N);
 			Assert.AreEqual("", ps.rtb.Text);
 			Assert.AreEqual("Power Speech - Document.rtf", ps.Text);
