@@ -1025,9 +1025,13 @@ namespace PowerSpeech
             if (!dlgLicense.ValidLicense())
             {
                 // Startup stops here unless the licence is already valid or the dialog returns OK.
-                // Exit runs before any panel or timer is set up, so nothing is left to clean up.
+                // Exit runs before any panel or timer is set up. The dialog is disposed first, or
+                // Mono's finalizers dispose it and the message box it owned in an order that fails.
                 if (dlgLicense.ShowDialog() != DialogResult.OK)
+                {
+                    dlgLicense.Dispose();
                     System.Environment.Exit(0);
+                }
             }
 			InitPanels();
 		}
