@@ -260,6 +260,8 @@ namespace PowerSpeech
 				{
 					rtbMain.SaveFile(sfd.FileName, RichTextBoxStreamType.PlainText);
 				}
+				// Any other extension is written as Save writes it.
+				else rtbMain.SaveFile(sfd.FileName);
 				UpdateCurFname(sfd.FileName);
 			} 
 		}
@@ -295,6 +297,7 @@ namespace PowerSpeech
 			// The converter writes the temp file, so it must finish before the file is loaded and
 			// deleted.
 			p.WaitForExit();
+			p.Close();
 			rtbOut.SelectionLength = 0;
 			rtbOut.LoadFile(tmp_file, RichTextBoxStreamType.PlainText);
 			File.Delete(tmp_file);

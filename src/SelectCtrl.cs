@@ -56,6 +56,7 @@ namespace PowerSpeech
 				{
 					components.Dispose();
 				}
+				timer1.Dispose();
 			}
 			base.Dispose( disposing );
 		}
@@ -284,7 +285,7 @@ namespace PowerSpeech
         {
             rtbMain.ZoomFactor += 0.1f ;
             zoom_factor = rtbMain.ZoomFactor ;
-            cbZoomFactor.Text = rtbMain.ZoomFactor.ToString("N");
+            cbZoomFactor.Text = rtbMain.ZoomFactor.ToString("N", System.Globalization.CultureInfo.InvariantCulture);
         }
 
         public void ZoomOut()
@@ -293,7 +294,7 @@ namespace PowerSpeech
             // Zooming out never goes below 0.3.
             if (rtbMain.ZoomFactor < 0.3f) rtbMain.ZoomFactor = 0.3f; 
             zoom_factor = rtbMain.ZoomFactor ;
-            cbZoomFactor.Text = rtbMain.ZoomFactor.ToString("N");
+            cbZoomFactor.Text = rtbMain.ZoomFactor.ToString("N", System.Globalization.CultureInfo.InvariantCulture);
         }
 
         #region Sentence seletor
@@ -578,9 +579,9 @@ namespace PowerSpeech
         {
             try
             {
-                // Parsing uses the current culture. Text that does not parse is caught and leaves
-                // the zoom unchanged.
-                rtbMain.ZoomFactor = float.Parse(cbZoomFactor.Text)  ;
+                // The items are written with a dot, so parsing uses the invariant culture. Text
+                // that does not parse is caught and leaves the zoom unchanged.
+                rtbMain.ZoomFactor = float.Parse(cbZoomFactor.Text, System.Globalization.CultureInfo.InvariantCulture)  ;
                 zoom_factor = rtbMain.ZoomFactor ;
             }
             catch (Exception ex)
