@@ -72,6 +72,9 @@ namespace PowerSpeech
 		{
 			// This call is required by the Windows.Forms Designer.
 			InitializeComponent();
+			// Made here so that components disposes it with the control.
+			delay_timer = new System.Windows.Forms.Timer(components);
+			delay_timer.Tick += new EventHandler(delay_timer_Tick);
 		}
 
 		/// <summary> 
@@ -397,6 +400,7 @@ namespace PowerSpeech
 			
 			// Blocks until the encoder exits, so the wave file is complete before it is deleted.
 			task.WaitForExit();
+			task.Close();
 
 			if (delete_wave_file)
 			{
@@ -465,7 +469,8 @@ namespace PowerSpeech
 				}
 				else cbEnVoice.Items.Add(name);
 
-				if (ix == 0) cbEnVoice.SelectedItem = name;
+				// The first English voice is selected, even when a Chinese voice is listed first.
+				if (cbEnVoice.SelectedItem == null && lang != "804") cbEnVoice.SelectedItem = name;
 			}
 
 
@@ -539,7 +544,7 @@ namespace PowerSpeech
 		SimpleTTS.Trad2Simp tr2si = new SimpleTTS.Trad2Simp();
 		string TradOrSimp(string text)
 		{
-			string ch_name = cbChVoice.SelectedItem.ToString();
+			string ch_name = Convert.ToString(cbChVoice.SelectedItem);
 			if (ch_name == _ms_trad_name)text = tr2si.Trad2Simpl(text);
 			else
 				if (ch_name == "IQ Ruby")
@@ -688,7 +693,8 @@ namespace PowerSpeech
 			tts_state = ACT_STATE.SPEAKING;
 			tbbStartSpeak.ImageIndex = tts_pause_ix;
 			
-			NextSegment();
+			// Only a segment that ended while paused moves on here; otherwise its own end will.
+			if (_bEndInPause) NextSegment();
 		}
 
 		private void Stop()
@@ -737,7 +743,7 @@ namespace PowerSpeech
 			_enVoice2.Speak(null, SpeechVoiceSpeakFlags.SVSFPurgeBeforeSpeak);
 
 			if (_chVoice2 == null) _chVoice2 = new SpVoiceClass();
-			_chVoice2.Voice = (SpObjectToken)_slName2Token[cbChVoice.SelectedItem.ToString()];
+			_chVoice2.Voice = cbChVoice.SelectedItem == null ? null : (SpObjectToken)_slName2Token[cbChVoice.SelectedItem.ToString()];
 			_chVoice2.Rate = (int)nudChSpd.Value;
 			_chVoice2.Volume = tbVolume.Value;
 			_chVoice2.AudioOutputStream = (ISpeechBaseStream)_spFileStream;
@@ -750,8 +756,9 @@ namespace PowerSpeech
 
 		void NextSegment()
 		{
-			// While paused, an end-of-stream does not advance to the next segment.
-			if (tts_state == ACT_STATE.PAUSE) return;
+			// While paused, an end-of-stream does not advance to the next segment; Resume does.
+			_bEndInPause = tts_state == ACT_STATE.PAUSE;
+			if (_bEndInPause) return;
 
 			if (ix_cur < alText.Count)
 			{
@@ -941,6 +948,7 @@ namespace PowerSpeech
 
 		bool _bRepeat = false;
 		bool _bIdle = true;
+		bool _bEndInPause = false;
 		
 		public void SetTime()
 		{
@@ -975,13 +983,27 @@ namespace PowerSpeech
 		private void new_voice_EndStream(int StreamNumber, object StreamPosition)
 		{
 			// Segments made only of whitespace and '.' get no pause. The Chinese delay applies
-			// when the current voice is _chVoice, and the English delay applies otherwise.
+			// when the current voice is _chVoice, and the English delay applies otherwise. The
+			// pause is kept by delay_timer, so the window still answers during it.
+			int delay = 0;
 			if (NeedDelay(_voice_text))
 			{
-				if (_curVoice == _chVoice) System.Threading.Thread.Sleep(_chDelay * 1000);
-				else System.Threading.Thread.Sleep(_enDelay * 1000);
+				if (_curVoice == _chVoice) delay = _chDelay;
+				else delay = _enDelay;
 			}
 
+			if (delay == 0) NextSegment();
+			else
+			{
+				delay_timer.Interval = delay * 1000;
+				delay_timer.Start();
+			}
+		}
+
+		System.Windows.Forms.Timer delay_timer;
+		private void delay_timer_Tick(object sender, System.EventArgs e)
+		{
+			delay_timer.Stop();
 			NextSegment();
 		}
 
@@ -1016,7 +1038,7 @@ namespace PowerSpeech
 						string r_name = cur_line.Substring(2, cur_line.Length -3);
 						if (File.Exists(r_name))
 						{
-							FileStream fs = new FileStream(r_name, FileMode.Open);
+							FileStream fs = new FileStream(r_name, FileMode.Open, FileAccess.Read);
 							BinaryReader br = new BinaryReader(fs);
 							// Skips a 44-byte header and writes the rest of the file as raw data
 							// into the output stream.
