@@ -1,8 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
+using System.Reflection;
 using System.Text;
+using System.Threading;
 using System.Windows.Forms;
 using NUnit.Framework;
 using AxMediaPlayer;
@@ -198,6 +201,11 @@ namespace PowerSpeech.Tests
 			ps.Key(Keys.Control | Keys.U);
 			StringAssert.StartsWith(@"{\rtf", File.ReadAllText(FilePath("notes.rtf")));
 			Assert.AreEqual("Power Speech - notes.rtf", ps.Text);
+			// Any other extension is written too, as Save writes it.
+			Dialogs.Files.Enqueue(FilePath("notes.doc"));
+			ps.Menu("miSaveAs");
+			StringAssert.Contains("more words", File.ReadAllText(FilePath("notes.doc")));
+			Assert.AreEqual("Power Speech - notes.doc", ps.Text);
 		}
 
 		[Test]
@@ -221,15 +229,25 @@ namespace PowerSpeech.Tests
 		[Test]
 		public void Zoom_StepsStopsAtFloorAndDriftIsPutBack()
 		{
-			ComboBox box = (ComboBox)ProgramDriver.Get(ProgramDriver.Get(ps, "select_ctrl"), "cbZoomFactor");
-			box.SelectedItem = "1.0";
-			ps.Key(Keys.Control | Keys.Oemplus);
-			Assert.AreEqual(1.1f, ps.rtb.ZoomFactor, 0.01);
-			Assert.AreEqual("1.10", box.Text);
-			for (int ix = 0; ix < 12; ix++) ps.Menu("miDecTextSize");
-			Assert.AreEqual(0.3f, ps.rtb.ZoomFactor, 0.01);
-			ps.rtb.ZoomFactor = 2.0f;
-			Assert.IsTrue(ProgramDriver.PumpUntil(delegate { return Math.Abs(ps.rtb.ZoomFactor - 0.3f) < 0.01; }, 3500), "timer puts the zoom back");
+			// The box's items are written with a dot, whatever the user's decimal separator.
+			CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+			Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+			try
+			{
+				ComboBox box = (ComboBox)ProgramDriver.Get(ProgramDriver.Get(ps, "select_ctrl"), "cbZoomFactor");
+				box.SelectedItem = "1.0";
+				ps.Key(Keys.Control | Keys.Oemplus);
+				Assert.AreEqual(1.1f, ps.rtb.ZoomFactor, 0.01);
+				Assert.AreEqual("1.10", box.Text);
+				for (int ix = 0; ix < 12; ix++) ps.Menu("miDecTextSize");
+				Assert.AreEqual(0.3f, ps.rtb.ZoomFactor, 0.01);
+				ps.rtb.ZoomFactor = 2.0f;
+				Assert.IsTrue(ProgramDriver.PumpUntil(delegate { return Math.Abs(ps.rtb.ZoomFactor - 0.3f) < 0.01; }, 3500), "timer puts the zoom back");
+			}
+			finally
+			{
+				Thread.CurrentThread.CurrentCulture = culture;
+			}
 		}
 
 		[Test]
@@ -298,6 +316,7 @@ namespace PowerSpeech.Tests
 			CollectionAssert.AreEqual(new string[] { "", "one" }, Heard(words), "paused");
 			ps.Button(ps.tts, "tbTTS", "tbbStartSpeak");
 			Assert.IsTrue(ProgramDriver.PumpUntil(delegate { return Heard(words).Contains("six"); }, 3000), "resumed");
+			CollectionAssert.AreEqual(new string[] { "", "one", "two", "three", "four.", "five", "six" }, words, "resumed where it paused");
 			ps.Button(ps.tts, "tbTTS", "tbbStopSpeak");
 			Assert.IsTrue(ProgramDriver.PumpUntil(delegate { Heard(words); return !Reading(); }, 3000), "stopped");
 			Assert.Contains("eight.", words, "the segment being read is finished");
@@ -305,7 +324,7 @@ namespace PowerSpeech.Tests
 		}
 
 		[Test]
-		public void ReadText_ChineseSegmentWaitsTheChineseDelayOnly()
+		public void ReadText_EachSegmentWaitsItsOwnDelayWhileTheWindowAnswers()
 		{
 			Speeds(20, 20);
 			((NumericUpDown)Tts("nudEn")).Value = 3;
@@ -313,7 +332,22 @@ namespace PowerSpeech.Tests
 			ps.rtb.Select(0, 0);
 			DateTime start = DateTime.Now;
 			ReadAloud(delegate { ps.Menu("miReadText"); });
-			Assert.Less((DateTime.Now - start).TotalSeconds, 2.5);
+			Assert.Less((DateTime.Now - start).TotalSeconds, 2.5, "the Chinese segment waits the Chinese delay only");
+			// Paused during the English delay, the reading waits for Resume and then goes on.
+			Type("One. Two.");
+			ps.rtb.Select(0, 0);
+			List<string> words = new List<string>(new string[] { "" });
+			ps.Key(Keys.F1);
+			Assert.IsTrue(ProgramDriver.PumpUntil(delegate { return Heard(words).Contains("One."); }, 2000));
+			start = DateTime.Now;
+			ProgramDriver.Pump(300);
+			ps.Button(ps.tts, "tbTTS", "tbbStartSpeak");
+			Assert.Less((DateTime.Now - start).TotalSeconds, 1.5, "the window answers during the delay");
+			ProgramDriver.Pump(3500);
+			Assert.IsFalse(Heard(words).Contains("Two."), "paused");
+			ps.Button(ps.tts, "tbTTS", "tbbStartSpeak");
+			Assert.IsTrue(ProgramDriver.PumpUntil(delegate { Heard(words); return !Reading(); }, 5000), "resumed to the end");
+			CollectionAssert.AreEqual(new string[] { "", "One.", "Two." }, words);
 		}
 
 		[Test]
@@ -369,6 +403,39 @@ namespace PowerSpeech.Tests
 			Assert.AreEqual("简体中文 语言", ProgramDriver.Call(ps.tts, "TradOrSimp", "簡體中文 語言"));
 			ch.SelectedItem = "Microsoft Simplified Chinese";
 			Assert.AreEqual("簡體中文", ProgramDriver.Call(ps.tts, "TradOrSimp", "簡體中文"));
+		}
+
+		/// <summary>
+		/// Starts the program anew, on its first run, with these voices installed.
+		/// </summary>
+		void Restart(FieldInfo installed, SpObjectToken[] voices)
+		{
+			ps.Quit();
+			installed.SetValue(null, voices);
+			Environment.SetEnvironmentVariable("APPDATA", Directory.CreateDirectory(FilePath("AppData" + voices.Length)).FullName);
+			ps = new ProgramDriver();
+		}
+
+		[Test]
+		public void Voices_EnglishBoxTakesAnEnglishVoiceAndSavingNeedsNoChineseVoice()
+		{
+			FieldInfo installed = typeof(SpVoiceClass).GetField("installed", BindingFlags.NonPublic | BindingFlags.Static);
+			SpObjectToken[] voices = (SpObjectToken[])installed.GetValue(null);
+			try
+			{
+				Restart(installed, new SpObjectToken[] { voices[1], voices[0] });
+				Assert.AreEqual("eSpeak English", ((ComboBox)Tts("cbEnVoice")).SelectedItem, "a Chinese voice listed first");
+				Restart(installed, new SpObjectToken[] { voices[0] });
+				StringAssert.StartsWith("Please follow these steps to install Microsoft Simplified Chinese", ps.rtb.Text);
+				ps.rtb.Text = "Hello.";
+				Dialogs.Files.Enqueue(FilePath("hello.wav"));
+				ps.Menu("miSaveTextVoice");
+				Assert.Greater(new FileInfo(FilePath("hello.wav")).Length, 1000, "saved with no Chinese voice");
+			}
+			finally
+			{
+				installed.SetValue(null, voices);
+			}
 		}
 
 		[Test]
