@@ -334,8 +334,6 @@ namespace PowerSpeech
 
 					//Copy the chosen file to the rich textbox
 					rtbMain.Text = strFile; 
-
-					int text_length = strFile.Length;
 				}
 				catch (Exception ex)
 				{

@@ -345,8 +345,6 @@ namespace PowerSpeech
                 SelectInfo sel_info = new SelectInfo();
                 sel_info.ix_start = sent_start ;
                 sel_info.len = ix_start + ii - sent_start ;
-                string temp = rtbMain.Text.Substring(sent_start,sel_info.len);
-                
                 arSentInfo_in.Add(sel_info) ;
             }       
         }
@@ -584,9 +582,8 @@ namespace PowerSpeech
                 rtbMain.ZoomFactor = float.Parse(cbZoomFactor.Text, System.Globalization.CultureInfo.InvariantCulture)  ;
                 zoom_factor = rtbMain.ZoomFactor ;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string temp = ex.ToString();
             }
         }
 

@@ -738,7 +738,7 @@ namespace PowerSpeech
 			_enVoice2.Voice = (SpObjectToken)_slName2Token[cbEnVoice.SelectedItem.ToString()];
 			_enVoice2.Rate = (int)nudEnSpd.Value;
 			_enVoice2.Volume = tbVolume.Value;
-			_enVoice2.AudioOutputStream = (ISpeechBaseStream)_spFileStream;
+			_enVoice2.AudioOutputStream = _spFileStream;
 			// Both voices write to the same file stream, each purged before use.
 			_enVoice2.Speak(null, SpeechVoiceSpeakFlags.SVSFPurgeBeforeSpeak);
 
@@ -746,7 +746,7 @@ namespace PowerSpeech
 			_chVoice2.Voice = cbChVoice.SelectedItem == null ? null : (SpObjectToken)_slName2Token[cbChVoice.SelectedItem.ToString()];
 			_chVoice2.Rate = (int)nudChSpd.Value;
 			_chVoice2.Volume = tbVolume.Value;
-			_chVoice2.AudioOutputStream = (ISpeechBaseStream)_spFileStream;
+			_chVoice2.AudioOutputStream = _spFileStream;
 			_chVoice2.Speak(null, SpeechVoiceSpeakFlags.SVSFPurgeBeforeSpeak);
 
 			string txt = FindVoiceText();

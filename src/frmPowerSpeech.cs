@@ -1150,8 +1150,7 @@ namespace PowerSpeech
 		{
 			// The invariant "T" pattern gives a 24-hour time such as "14:05:09", whatever the
 			// user's culture settings are.
-			sbTimer.Text = String.Format("{0}", 
-				 DateTime.Now.ToString("T",DateTimeFormatInfo.InvariantInfo));
+			sbTimer.Text = DateTime.Now.ToString("T",DateTimeFormatInfo.InvariantInfo);
 
 			tts_ctrl.SetTime();
 
