@@ -297,7 +297,7 @@ namespace PowerSpeech
             cbZoomFactor.Text = rtbMain.ZoomFactor.ToString("N", System.Globalization.CultureInfo.InvariantCulture);
         }
 
-        #region Sentence seletor
+        #region Sentence selector
 
         #region Sentence & Paragraph Processing 
 
@@ -305,7 +305,7 @@ namespace PowerSpeech
         /// Adds one SelectInfo per sentence found in one line. ix_start is the line's offset in
         /// rtbMain.Text, so stored offsets are absolute.
         /// </summary>
-        void AddSentense(ArrayList arSentInfo_in  , string line , int ix_start)
+        void AddSentence(ArrayList arSentInfo_in  , string line , int ix_start)
         {
             int len = line.Length ;
             if (len == 0) return ;
@@ -349,7 +349,7 @@ namespace PowerSpeech
             }       
         }
 
-        void FindAllSentensePara()
+        void FindAllSentencePara()
         {
             alParaInfo.Clear() ;
             alSentInfo.Clear() ;
@@ -362,7 +362,7 @@ namespace PowerSpeech
                 // Blank lines add no paragraph and no sentence, but they still advance pos_data.
                 if (line.Length > 0)
                 {
-                    AddSentense(alSentInfo,line , pos_data) ;
+                    AddSentence(alSentInfo,line , pos_data) ;
                     SelectInfo sel_info = new SelectInfo() ;
                     sel_info.ix_start = pos_data ;
                     sel_info.len = line.Length ;
@@ -382,7 +382,7 @@ namespace PowerSpeech
             // lookups reuse them until the text is edited again.
             if (rtbMain.Modified) 
             {
-                FindAllSentensePara() ;
+                FindAllSentencePara() ;
                 rtbMain.Modified = false ;
             }
         }
@@ -472,7 +472,7 @@ namespace PowerSpeech
             if (SelectPrevParagraph()) {ReadText();}
         }
 
-        int FindSentense(int caret_pos)
+        int FindSentence(int caret_pos)
         {
             UpdateSentParaInfo() ; 
             for( int ii = 0 ; ii < alSentInfo.Count ; ii++)
@@ -492,7 +492,7 @@ namespace PowerSpeech
 
         public void SelectSentence(int caret_pos)
         {
-            int ix = FindSentense(caret_pos);
+            int ix = FindSentence(caret_pos);
             if (ix >= 0)
             {
                 SelectInfo si = (SelectInfo) alSentInfo[ix];
@@ -509,7 +509,7 @@ namespace PowerSpeech
         public bool SelectPrevSentence()
         {
             int caret_pos = rtbMain.SelectionStart ;
-            int ix = FindSentense(caret_pos);
+            int ix = FindSentence(caret_pos);
             if (ix >= 1)
             {
                 SelectInfo si = (SelectInfo) alSentInfo[ix-1];
@@ -523,7 +523,7 @@ namespace PowerSpeech
         public bool SelectNextSentence()
         {
             int caret_pos = rtbMain.SelectionStart ;
-            int ix = FindSentense(caret_pos) ;
+            int ix = FindSentence(caret_pos) ;
             if(ix >= 0 && ix+1 < alSentInfo.Count) 
             {
                 SelectInfo si = (SelectInfo) alSentInfo[ix+1];

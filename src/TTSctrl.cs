@@ -1022,7 +1022,7 @@ namespace PowerSpeech
 		/// <summary>
 		/// Zero-filled buffer, written once for each unit of the delay setting.
 		/// </summary>
-		short[] _slient = new short[11025*2];
+		short[] _silence = new short[11025*2];
 
 
 		private void NextSaveSegment()
@@ -1043,8 +1043,8 @@ namespace PowerSpeech
 							// Skips a 44-byte header and writes the rest of the file as raw data
 							// into the output stream.
 							br.ReadBytes(44);
-							byte[] day = br.ReadBytes((int)(br.BaseStream.Length-44));
-							_spFileStream.Write(day);
+							byte[] wave_data = br.ReadBytes((int)(br.BaseStream.Length-44));
+							_spFileStream.Write(wave_data);
 							br.Close();
 							fs.Close();
 						}
@@ -1056,7 +1056,7 @@ namespace PowerSpeech
 					if (NeedDelay(txt))
 					{
 						for (int ix = 0; ix < _enDelay; ix++)
-							_spFileStream.Write(_slient);
+							_spFileStream.Write(_silence);
 					}
 				}
 				else
@@ -1066,7 +1066,7 @@ namespace PowerSpeech
 					if (NeedDelay(txt))
 					{
 						for (int ix=0; ix<_chDelay; ix++)
-							_spFileStream.Write(_slient);
+							_spFileStream.Write(_silence);
 					}
 				}
 				// Recurses once per segment, so stack depth grows with the number of segments.

@@ -1314,12 +1314,12 @@ namespace PowerSpeech
 
 		private void KeyboardListener_s_KeyEventHandler (object sender, System.EventArgs e)
 		{ 
-			KeyboardListener.UniversalKeyEventArgs easy = (KeyboardListener.UniversalKeyEventArgs)e;
+			KeyboardListener.UniversalKeyEventArgs key_args = (KeyboardListener.UniversalKeyEventArgs)e;
 			// The listener reports every key message system-wide. Acting only on key-up means one
 			// press triggers one action, and holding a key does not repeat it.
-			if (easy.m_Msg != (uint)KeyboardListener.Message.WM_KEYUP)
+			if (key_args.m_Msg != (uint)KeyboardListener.Message.WM_KEYUP)
 				return;
-			if (easy.KeyCode == Keys.F12)
+			if (key_args.KeyCode == Keys.F12)
 			{
 				// F12 reads the clipboard aloud even when another application has focus. With no
 				// Unicode text on the clipboard there is nothing to read.
@@ -1332,7 +1332,7 @@ namespace PowerSpeech
 
 				tts_ctrl.Speech(szClipboardData);
 			}
-			else if (easy.KeyCode == Keys.F9)
+			else if (key_args.KeyCode == Keys.F9)
 			{
 				// The global F9 stops speech. Inside the editor, the KeyUp handler also treats F9
 				// as "select and read sentence", so both can fire on one press.
