@@ -63,7 +63,7 @@ namespace PowerSpeech
 		private System.Windows.Forms.MenuItem miAbout;
 		private System.Windows.Forms.MenuItem miSaveTextVoice2;
 		private System.Windows.Forms.MenuItem menuItem4;
-		private System.Windows.Forms.MenuItem miSelParagraph2;
+		private System.Windows.Forms.MenuItem miSelRead2;
 		private System.Windows.Forms.MenuItem miIncTextSize;
 		private System.Windows.Forms.MenuItem miDecTextSize;
 		private System.Windows.Forms.MenuItem miTextColor;
@@ -92,7 +92,7 @@ namespace PowerSpeech
 		private System.Windows.Forms.MenuItem miSelPrevSentence;
 		private System.Windows.Forms.MenuItem miSelNextSentence;
 		private System.Windows.Forms.MenuItem menuItem11;
-		private System.Windows.Forms.MenuItem miSelSentence2;
+		private System.Windows.Forms.MenuItem miSelRSentence2;
 		private System.Windows.Forms.MenuItem miSelRPrevSentence2;
 		private System.Windows.Forms.MenuItem miSelRNextSentence2;
 		private System.Windows.Forms.MenuItem miSelRParag2;
@@ -226,8 +226,8 @@ namespace PowerSpeech
 			this.miSelParag3 = new System.Windows.Forms.MenuItem();
 			this.miSelPrevParag3 = new System.Windows.Forms.MenuItem();
 			this.miSelNextParag3 = new System.Windows.Forms.MenuItem();
-			this.miSelParagraph2 = new System.Windows.Forms.MenuItem();
-			this.miSelSentence2 = new System.Windows.Forms.MenuItem();
+			this.miSelRead2 = new System.Windows.Forms.MenuItem();
+			this.miSelRSentence2 = new System.Windows.Forms.MenuItem();
 			this.miSelRPrevSentence2 = new System.Windows.Forms.MenuItem();
 			this.miSelRNextSentence2 = new System.Windows.Forms.MenuItem();
 			this.miSelRParag2 = new System.Windows.Forms.MenuItem();
@@ -676,7 +676,7 @@ namespace PowerSpeech
 																				  this.miSelectAll2,
 																				  this.menuItem11,
 																				  this.menuItem8,
-																				  this.miSelParagraph2,
+																				  this.miSelRead2,
 																				  this.menuItem5,
 																				  this.miRead,
 																				  this.miSaveTextVoice2,
@@ -777,24 +777,24 @@ namespace PowerSpeech
 			this.miSelNextParag3.Text = "Next Paragraph";
 			this.miSelNextParag3.Click += new System.EventHandler(this.miSelNextParag_Click);
 			// 
-			// miSelParagraph2
+			// miSelRead2
 			// 
-			this.miSelParagraph2.Index = 9;
-			this.miSelParagraph2.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
-																							this.miSelSentence2,
+			this.miSelRead2.Index = 9;
+			this.miSelRead2.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
+																							this.miSelRSentence2,
 																							this.miSelRPrevSentence2,
 																							this.miSelRNextSentence2,
 																							this.miSelRParag2,
 																							this.miSelRPrevParag2,
 																							this.miSelRNextParag2});
-			this.miSelParagraph2.Text = "Select && Read";
-			this.miSelParagraph2.Click += new System.EventHandler(this.miSelParagraph_Click);
+			this.miSelRead2.Text = "Select && Read";
+			this.miSelRead2.Click += new System.EventHandler(this.miSelParagraph_Click);
 			// 
-			// miSelSentence2
+			// miSelRSentence2
 			// 
-			this.miSelSentence2.Index = 0;
-			this.miSelSentence2.Text = "Sentence                 F9";
-			this.miSelSentence2.Click += new System.EventHandler(this.miSelRSentence_Click);
+			this.miSelRSentence2.Index = 0;
+			this.miSelRSentence2.Text = "Sentence                 F9";
+			this.miSelRSentence2.Click += new System.EventHandler(this.miSelRSentence_Click);
 			// 
 			// miSelRPrevSentence2
 			// 
@@ -864,37 +864,37 @@ namespace PowerSpeech
 			// 
 			this.miBlack.Index = 0;
 			this.miBlack.Text = "Black";
-			this.miBlack.Click += new System.EventHandler(this.miBlack_Click);
+			this.miBlack.Click += new System.EventHandler(this.miColor_Click);
 			// 
 			// miBlue
 			// 
 			this.miBlue.Index = 1;
 			this.miBlue.Text = "Blue";
-			this.miBlue.Click += new System.EventHandler(this.miBlack_Click);
+			this.miBlue.Click += new System.EventHandler(this.miColor_Click);
 			// 
 			// miRed
 			// 
 			this.miRed.Index = 2;
 			this.miRed.Text = "Red";
-			this.miRed.Click += new System.EventHandler(this.miBlack_Click);
+			this.miRed.Click += new System.EventHandler(this.miColor_Click);
 			// 
 			// miGreen
 			// 
 			this.miGreen.Index = 3;
 			this.miGreen.Text = "Green";
-			this.miGreen.Click += new System.EventHandler(this.miBlack_Click);
+			this.miGreen.Click += new System.EventHandler(this.miColor_Click);
 			// 
 			// miWhite
 			// 
 			this.miWhite.Index = 4;
 			this.miWhite.Text = "White";
-			this.miWhite.Click += new System.EventHandler(this.miBlack_Click);
+			this.miWhite.Click += new System.EventHandler(this.miColor_Click);
 			// 
 			// miBrown
 			// 
 			this.miBrown.Index = 5;
 			this.miBrown.Text = "Brown";
-			this.miBrown.Click += new System.EventHandler(this.miBlack_Click);
+			this.miBrown.Click += new System.EventHandler(this.miColor_Click);
 			// 
 			// plMP
 			// 
@@ -1360,7 +1360,7 @@ namespace PowerSpeech
 			select_ctrl.ZoomOut();
 		}
 
-		private void miBlack_Click(object sender, System.EventArgs e)
+		private void miColor_Click(object sender, System.EventArgs e)
 		{
 			MenuItem mi = (MenuItem)sender;
 			// All six colour items share this handler, and the colour comes from the item's
